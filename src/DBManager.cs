@@ -156,6 +156,7 @@ namespace launcher
             CreateCloudStorageInfoTableIfNotExist();
             CreateExocadInfoTableIfNotExist();
             CreateClearCaseInfoTableIfNotExist();
+            CreateSettingTableIfNotExist();
 
 
             SimpleLogger.Instance.Info("DBManager Init <---");
@@ -312,7 +313,7 @@ namespace launcher
 
                     // PatientId, CaseId and WorkflowType are NOT NULL here, so a null in the
                     // matching field makes the insert throw.
-                    cmd.Parameters.Add(new SQLiteParameter("@PatientId", exocadInfo.case_id));
+                    cmd.Parameters.Add(new SQLiteParameter("@PatientId", exocadInfo.patient_id));
                     cmd.Parameters.Add(new SQLiteParameter("@CaseId", exocadInfo.case_id));
                     cmd.Parameters.Add(new SQLiteParameter("@IsNewCase", exocadInfo.is_new_case));
                     cmd.Parameters.Add(new SQLiteParameter("@WorkspacePath", exocadInfo.work_space_folder));
@@ -806,7 +807,7 @@ namespace launcher
         /// <summary>
         /// Upserts by Name. If a row with that Name exists, the subquery returns its ID and the
         /// replace keeps that ID. If none exists, the subquery gives NULL and AUTOINCREMENT assigns
-        /// a new ID. Errors, including a missing Setting table, are swallowed.
+        /// a new ID. Errors, including a missing Setting table before Init, are swallowed.
         /// </summary>
         public void UpdateSetting(string key, string value)
         {
@@ -839,7 +840,7 @@ namespace launcher
 
         /// <summary>
         /// Returns the value of the first matching row. If there is no row, or any error occurs,
-        /// including a missing table or a NULL Value, it returns defaultValue.
+        /// including a missing table before Init or a NULL Value, it returns defaultValue.
         /// </summary>
         public string ReadSetting(string key, string defaultValue = null)
         {
