@@ -241,7 +241,7 @@ namespace launcher
         /// </summary>
         public List<ExocadInfo> GetExocadInfo(string caseId, string patientId)
         {
-            var dentalCaseList = new List<ExocadInfo>();
+            var exocadInfoList = new List<ExocadInfo>();
 
             using (var conn = new SQLiteConnection("data source=" + DbPath))
             {
@@ -255,7 +255,7 @@ namespace launcher
                     {
                         while (reader.Read())
                         {
-                            dentalCaseList.Add(new ExocadInfo()
+                            exocadInfoList.Add(new ExocadInfo()
                             {
 
                                 case_id = (string)reader["CaseId"],
@@ -274,7 +274,7 @@ namespace launcher
                 }
             }
 
-            return dentalCaseList;
+            return exocadInfoList;
         }
 
         #region ClearCaseInfo
@@ -299,7 +299,7 @@ namespace launcher
         /// Unlike the ExocadInfo upsert, this always adds a new row with a new ID, so repeated
         /// calls for the same case leave several rows.
         /// </summary>
-        public int AddClearCaseInfo(ClearCaseInfo exocadInfo)
+        public int AddClearCaseInfo(ClearCaseInfo clearCaseInfo)
         {
             using (var conn = new SQLiteConnection("data source=" + DbPath))
             {
@@ -313,13 +313,13 @@ namespace launcher
 
                     // PatientId, CaseId and WorkflowType are NOT NULL here, so a null in the
                     // matching field makes the insert throw.
-                    cmd.Parameters.Add(new SQLiteParameter("@PatientId", exocadInfo.patient_id));
-                    cmd.Parameters.Add(new SQLiteParameter("@CaseId", exocadInfo.case_id));
-                    cmd.Parameters.Add(new SQLiteParameter("@IsNewCase", exocadInfo.is_new_case));
-                    cmd.Parameters.Add(new SQLiteParameter("@WorkspacePath", exocadInfo.work_space_folder));
-                    cmd.Parameters.Add(new SQLiteParameter("@OutputPath", exocadInfo.output_folder_3ds));
-                    cmd.Parameters.Add(new SQLiteParameter("@WorkflowType", exocadInfo.work_flow_type));
-                    cmd.Parameters.Add(new SQLiteParameter("@Params", exocadInfo.full_parma_string));
+                    cmd.Parameters.Add(new SQLiteParameter("@PatientId", clearCaseInfo.patient_id));
+                    cmd.Parameters.Add(new SQLiteParameter("@CaseId", clearCaseInfo.case_id));
+                    cmd.Parameters.Add(new SQLiteParameter("@IsNewCase", clearCaseInfo.is_new_case));
+                    cmd.Parameters.Add(new SQLiteParameter("@WorkspacePath", clearCaseInfo.work_space_folder));
+                    cmd.Parameters.Add(new SQLiteParameter("@OutputPath", clearCaseInfo.output_folder_3ds));
+                    cmd.Parameters.Add(new SQLiteParameter("@WorkflowType", clearCaseInfo.work_flow_type));
+                    cmd.Parameters.Add(new SQLiteParameter("@Params", clearCaseInfo.full_parma_string));
 
                     cmd.ExecuteNonQuery();
 
@@ -987,7 +987,7 @@ namespace launcher
         /// </summary>
         public List<int> GetToothIdsByTreatCaseId(int patientTrateCaseId)
         {
-            var toothCaseInfoList = new List<int>();
+            var toothNumberList = new List<int>();
 
             using (var conn = new SQLiteConnection("data source=" + DbPath))
             {
@@ -999,14 +999,14 @@ namespace launcher
                     {
                         while (reader.Read())
                         {
-                            toothCaseInfoList.Add(Convert.ToInt32(reader["ToothNumber"]));
+                            toothNumberList.Add(Convert.ToInt32(reader["ToothNumber"]));
                         }
                     }
                     conn.Close();
                 }
             }
 
-            return toothCaseInfoList;
+            return toothNumberList;
         }
 
         /// <summary>
@@ -1576,7 +1576,7 @@ namespace launcher
         /// The null URL is turned into an empty string to keep the readers' string cast from
         /// failing.
         /// </summary>
-        public int AddCloudStorageInfo(CloudStorageInfo CloudStorageInfo)
+        public int AddCloudStorageInfo(CloudStorageInfo cloudStorageInfo)
         {
             using (var conn = new SQLiteConnection("data source=" + DbPath))
             {
@@ -1584,9 +1584,9 @@ namespace launcher
                 {
                     conn.Open();
                     cmd.CommandText = "INSERT INTO CloudStorageInfo (PatientTrateCaseId, AzureBlobUrl) Values (" +
-                        String.Format("{0}, ", CloudStorageInfo.PatientTrateCaseId) +
+                        String.Format("{0}, ", cloudStorageInfo.PatientTrateCaseId) +
                         "@AzureBlobUrl)";
-                    cmd.Parameters.Add(new SQLiteParameter("@AzureBlobUrl", CloudStorageInfo.AzureBlobUrl ?? string.Empty));
+                    cmd.Parameters.Add(new SQLiteParameter("@AzureBlobUrl", cloudStorageInfo.AzureBlobUrl ?? string.Empty));
 
                     cmd.ExecuteNonQuery();
 
