@@ -1039,7 +1039,7 @@ namespace launcher
                 using (var cmd = new SQLiteCommand(conn))
                 {
                     conn.Open();
-                    var insertString = "INSERT INTO ToothCaseInfo (PatientTrateCaseId, ToothNumber, PreparationType, CrowType, PonticType, InlayType, HealthyType, MaterialType, ImplantType, ColorType) Values (" +
+                    cmd.CommandText = "INSERT INTO ToothCaseInfo (PatientTrateCaseId, ToothNumber, PreparationType, CrowType, PonticType, InlayType, HealthyType, MaterialType, ImplantType, ColorType) Values (" +
                         String.Format("{0}, ", toothCaseInfo.PatientTrateCaseId) +
                         String.Format("{0}, ", toothCaseInfo.ToothNumber) +
                         String.Format("{0}, ", toothCaseInfo.PreparationType) +
@@ -1051,7 +1051,6 @@ namespace launcher
                         String.Format("{0}, ", toothCaseInfo.ImplantType) +
                         "@ColorType " +
                         ")";
-                    cmd.CommandText = insertString;
                     cmd.Parameters.Add(new SQLiteParameter("@ColorType", toothCaseInfo.ColorType ?? string.Empty));
                     cmd.ExecuteNonQuery();
                     var lastId = conn.LastInsertRowId;
@@ -1072,7 +1071,7 @@ namespace launcher
                     conn.Open();
                     // Numbers are quoted here, but integer column affinity stores them as
                     // integers, so rows match those written by AddToothCaseInfo.
-                    var updateString = $"UPDATE ToothCaseInfo SET " +
+                    cmd.CommandText = "UPDATE ToothCaseInfo SET " +
                         String.Format("PatientTrateCaseId='{0}', ", toothCaseInfo.PatientTrateCaseId) +
                         String.Format("ToothNumber='{0}', ", toothCaseInfo.ToothNumber) +
                         String.Format("PreparationType='{0}', ", toothCaseInfo.PreparationType) +
@@ -1084,7 +1083,6 @@ namespace launcher
                         String.Format("ImplantType='{0}', ", toothCaseInfo.ImplantType) +
                         "ColorType=@ColorType " +
                         String.Format("Where id='{0}'", toothCaseInfo.Id);
-                    cmd.CommandText = updateString;
                     cmd.Parameters.Add(new SQLiteParameter("@ColorType", toothCaseInfo.ColorType ?? string.Empty));
                     cmd.ExecuteNonQuery();
                     conn.Close();
